@@ -568,7 +568,7 @@ namespace ACT12Addin
             int count = 0;
             exceptionOccurs = false;
             Act.Framework.Contacts.ContactFieldDescriptor resField = GetCustomFieldDescriptorinACTDatabase(ref in_DisplayName, in_FieldDataType, ref exceptionOccurs);
-            while (exceptionOccurs == false)
+            while (exceptionOccurs == true)
             {
                 System.Threading.Thread.Sleep(1000);
                 count++;
@@ -647,7 +647,8 @@ namespace ACT12Addin
         }
 
         /// <summary>
-        /// Builds the next free name of the form "&lt;dir&gt;\_ACT9Addin_&lt;n&gt;.JPG". Example:
+        /// Builds the next free name of the form "&lt;dir&gt;&lt;separator&gt;_ACT9Addin_&lt;n&gt;.JPG",
+        /// with the system's directory separator (\ on Windows). Example:
         /// for "C:\Temp" with the counter at 3 and _ACT9Addin_3.JPG already present, it returns
         /// "C:\Temp\_ACT9Addin_4.JPG" and leaves the counter at 5. The counter is static, so it is
         /// shared by all instances.
@@ -657,11 +658,11 @@ namespace ACT12Addin
             if (System.IO.Directory.Exists(in_Directory))
             {
                 System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(in_Directory);
-                // Checks the last character so a trailing backslash is not doubled.
+                // Checks the last character so a trailing separator is not doubled.
                 // Directory.Exists has already rejected an empty path, so the index is valid.
-                if (strBuilder[strBuilder.Length - 1] != '\\')
+                if (strBuilder[strBuilder.Length - 1] != System.IO.Path.DirectorySeparatorChar)
                 {
-                    strBuilder.Append(@"\");
+                    strBuilder.Append(System.IO.Path.DirectorySeparatorChar);
                 }
                 System.Text.StringBuilder strBuilderResult;
                 do
