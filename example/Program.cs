@@ -21,7 +21,7 @@ class Program
         Console.WriteLine("Logged on to {0} as {1}", args[0], args[1]);
         if (Check(addin, "Initialize", addin.Initialize(args[0])))
         {
-            Console.WriteLine("Initialized: picture fields and the WorldCard layout tab are in place");
+            Console.WriteLine("Initialized");
         }
 
         Check(addin, "AddStringFieldValue FULLNAME", addin.AddStringFieldValue((ulong)FieldID.FULLNAME, args[3]));

@@ -8,13 +8,23 @@ namespace ACT12Addin
     {
         static readonly object logLock = new object();
 
-        /// <summary>Appends the line with date and time. Worker threads log too, so writes are serialised.</summary>
+        /// <summary>
+        /// Appends the line with date and time. Worker threads log too, so writes are serialised.
+        /// It is called outside try blocks on those threads, so a log that cannot be written is
+        /// passed over rather than thrown.
+        /// </summary>
         public void WriteLine(string in_Line)
         {
             lock (logLock)
             {
-                System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ACT12Addin.log"),
-                    string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1}{2}", DateTime.Now, in_Line, Environment.NewLine));
+                try
+                {
+                    System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ACT12Addin.log"),
+                        string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1}{2}", DateTime.Now, in_Line, Environment.NewLine));
+                }
+                catch (System.IO.IOException)
+                {
+                }
             }
         }
     }

@@ -10,8 +10,6 @@ namespace ACT12Addin.Tests
 {
     public class ContactTests : SampleDatabase
     {
-        readonly WorldCard card = new WorldCard();
-
         public ContactTests()
         {
             Assert.True(card.LogOn(Pad, "Tester", ""));
@@ -75,7 +73,7 @@ namespace ACT12Addin.Tests
 
             Guid guid = added;
             Assert.False(card.GetContactGuid(0, ref guid));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_GET_GUID_ERROR, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_GET_GUID_ERROR, ErrorCode());
             Assert.Equal(Guid.Empty, guid);
             Assert.True(card.BeforeGetContactGuid());
             Assert.False(card.GetContactGuid(ids.Length, ref guid));
@@ -118,7 +116,7 @@ namespace ACT12Addin.Tests
         public void AddStringFieldValueRejectsAShortAddressAndCutsLongValues()
         {
             Assert.False(card.AddStringFieldValue(Id(FieldID.BUSINESS_ADDR), "1 Main St;Springfield;IL;62701"));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_ILLEGAL_ADDRESS_VALUE, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_ILLEGAL_ADDRESS_VALUE, ErrorCode());
 
             int size = card.GetFieldDescriptors().Single(f => f.ColumnName == "JOBTITLE").Attributes.OfType<StringSizeAttribute>().Single().Size;
             Assert.True(card.AddStringFieldValue(Id(FieldID.JOBTITLE), new string('x', size + 10)));
@@ -173,7 +171,7 @@ namespace ACT12Addin.Tests
             Guid unknown = Guid.NewGuid();
             string value;
             Assert.False(card.GetStringFieldValue(ref unknown, Id(FieldID.FULLNAME), out value));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_OPEN_EXISTED_CONTACT_ERROR, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_OPEN_EXISTED_CONTACT_ERROR, ErrorCode());
         }
 
         [Fact]
@@ -205,10 +203,10 @@ namespace ACT12Addin.Tests
             Guid second = AddContact("Bob Two", "Y");
             Assert.True(card.ModifyStringFieldValue(ref first, Id(FieldID.JOBTITLE), "Clerk"));
             Assert.False(card.UpdateModifiedContact(ref second));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_MODIFY_CONTACT_ERROR, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_MODIFY_CONTACT_ERROR, ErrorCode());
 
             Assert.False(card.ModifyStringFieldValue(ref first, Id(FieldID.BUSINESS_ADDR), "Unit 4;1 Main St;Springfield;IL;62701;USA"));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_ILLEGAL_ADDRESS_VALUE, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_ILLEGAL_ADDRESS_VALUE, ErrorCode());
             // The edit queued before the refusals is still applied.
             Assert.True(card.UpdateModifiedContact(ref first));
             card.CloseExistedContact();
@@ -224,14 +222,8 @@ namespace ACT12Addin.Tests
             Guid own = List().Single();
 
             Assert.False(card.DeleteContact(ref own));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_DELETE_CONTACT_ERROR, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_DELETE_CONTACT_ERROR, ErrorCode());
             Assert.Single(List());
-        }
-
-        public override void Dispose()
-        {
-            card.LogOff();
-            base.Dispose();
         }
     }
 }

@@ -11,8 +11,6 @@ namespace ACT12Addin.Tests
 {
     public class InitializeTests : SampleDatabase
     {
-        readonly WorldCard card = new WorldCard();
-
         public InitializeTests()
         {
             Assert.True(card.LogOn(Pad, "Tester", ""));
@@ -58,7 +56,7 @@ namespace ACT12Addin.Tests
         {
             Directory.Delete(Layouts, true);
             Assert.True(card.Initialize(Pad));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_NOT_FOUND_CLY, SampleDatabase.ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_NOT_FOUND_CLY, ErrorCode());
             Assert.Equal(3, PictureColumns().Length);
         }
 
@@ -68,15 +66,9 @@ namespace ACT12Addin.Tests
             string broken = Path.Combine(Layouts, "Broken.cly");
             File.WriteAllText(broken, "not a layout");
             Assert.True(card.Initialize(Pad));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_ADD_TAB_ERROR, SampleDatabase.ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_ADD_TAB_ERROR, ErrorCode());
             Assert.Equal("not a layout", File.ReadAllText(broken));
             Assert.All(Directory.GetFiles(Layouts).Where(f => f != broken), layout => Assert.Single(WorldCardTabs(layout)));
-        }
-
-        public override void Dispose()
-        {
-            card.LogOff();
-            base.Dispose();
         }
     }
 }

@@ -11,8 +11,6 @@ namespace ACT12Addin.Tests
 {
     public class LogOnTests : SampleDatabase
     {
-        readonly WorldCard card = new WorldCard();
-
         string Hash()
         {
             string hash;
@@ -31,14 +29,14 @@ namespace ACT12Addin.Tests
 
             card.LogOff();
             Assert.Null(Hash());
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_GET_CONTACTID_ERROR, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_GET_CONTACTID_ERROR, ErrorCode());
         }
 
         [Fact]
         public void LogOnFailsWithoutAPadFile()
         {
             Assert.False(card.LogOn(Path.Combine(Folder, "Missing.pad"), "Tester", ""));
-            Assert.Equal(ACT9MSG_ErrorCode.MSG_NOT_FOUND_PAD, ErrorCode(card));
+            Assert.Equal(ACT9MSG_ErrorCode.MSG_NOT_FOUND_PAD, ErrorCode());
         }
 
         [Fact]
@@ -53,12 +51,6 @@ namespace ACT12Addin.Tests
             card.GetErrorMessage(out message);
             Assert.Contains("Broken.pad", message);
             Assert.Null(Hash());
-        }
-
-        public override void Dispose()
-        {
-            card.LogOff();
-            base.Dispose();
         }
     }
 }

@@ -10,9 +10,10 @@ using Xunit;
 
 namespace ACT12Addin.Tests
 {
-    /// <summary>A fresh copy of the sample database from stubs/, in a temp folder of its own.</summary>
+    /// <summary>A fresh copy of the sample database from stubs/, in a temp folder of its own, and the add-in.</summary>
     public class SampleDatabase : IDisposable
     {
+        protected readonly WorldCard card = new WorldCard();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "ACT12Addin.Tests", Guid.NewGuid().ToString("N"));
         public readonly string Pad;
 
@@ -45,15 +46,16 @@ namespace ACT12Addin.Tests
             return path;
         }
 
-        public static ACT9MSG_ErrorCode ErrorCode(WorldCard card)
+        protected ACT9MSG_ErrorCode ErrorCode()
         {
             int code = -1;
             card.GetErrorCode(ref code);
             return (ACT9MSG_ErrorCode)code;
         }
 
-        public virtual void Dispose()
+        public void Dispose()
         {
+            card.LogOff();
             Directory.Delete(Folder, true);
         }
     }
