@@ -47,8 +47,10 @@ namespace ACT12Addin
         BUSINESS_COUNTRYNAME,
         DEPARTMENT,
         FAX_SUFFIX,
+        NAMESUFFIX,
         NAMEPREFIX,
         CATEGORY,
+        MOBILE_SUFFIX,
         USER5,
         USER3,
         HOME_LINE1,
@@ -133,8 +135,10 @@ namespace ACT12Addin
         public string BUSINESS_COUNTRYNAME;
         public string DEPARTMENT;
         public string FAX_SUFFIX;
+        public string NAMESUFFIX;
         public string NAMEPREFIX;
         public string CATEGORY;
+        public string MOBILE_SUFFIX;
         public string USER5;
         public string USER3;
         public string HOME_LINE1;

@@ -263,11 +263,11 @@ namespace ACT12Addin
         {
 			logUtil.WriteLine("Initialize_Thread() start");
             string in_XmlPADFile = strXmlPADFile;
-            // The database is unlocked before any field work, so no lock held from earlier work
-            // stays in place while fields are added.
-            m_ActFramework.Database.UnlockDatabase();
             try
             {
+                // The database is unlocked before any field work, so no lock held from earlier work
+                // stays in place while fields are added.
+                m_ActFramework.Database.UnlockDatabase();
                 string ActualColumnName_NameCardFront;
                 string ActualColumnName_NameCardBack;
                 string ActualColumnName_Logo;
@@ -616,9 +616,6 @@ namespace ACT12Addin
                 FieldDescriptor fd = null;
 				logUtil.WriteLine("---AddCustomField, new FieldDescriptor");
                 fd = new Act.Framework.Database.FieldDescriptor(in_DisplayName, RecordType.Contact, in_FieldDataType);
-				logUtil.WriteLine("---AddCustomField, save to database");
-				m_ActFramework.Fields.Save(fd);
-				logUtil.WriteLine("---AddCustomField, save to database ok");
                 if (fd != null)
                 {
                     fd.IsPrimary = false;
@@ -631,6 +628,9 @@ namespace ACT12Addin
                         fd.Attributes[FieldProperty.Length] = new LengthAttribute(in_Length);
                     }
                 }
+				logUtil.WriteLine("---AddCustomField, save to database");
+				m_ActFramework.Fields.Save(fd);
+				logUtil.WriteLine("---AddCustomField, save to database ok");
                 
 				logUtil.WriteLine("---UnlockDatabase");
                 m_ActFramework.Database.UnlockDatabase();
@@ -959,9 +959,9 @@ namespace ACT12Addin
                 RetrieveFieldValue(GetContact, "TBL_CONTACT.BUSINESS_COUNTRYNAME", out Fields.BUSINESS_COUNTRYNAME);
                 RetrieveFieldValue(GetContact, "TBL_CONTACT.DEPARTMENT", out Fields.DEPARTMENT);
                 RetrieveFieldValue(GetContact, "TBL_CONTACT.FAX_SUFFIX", out Fields.FAX_SUFFIX);
-                RetrieveFieldValue(GetContact, "TBL_CONTACT.NAMESUFFIX", out Fields.NAMEPREFIX);
+                RetrieveFieldValue(GetContact, "TBL_CONTACT.NAMESUFFIX", out Fields.NAMESUFFIX);
                 RetrieveFieldValue(GetContact, "TBL_CONTACT.CATEGORY", out Fields.CATEGORY);
-                RetrieveFieldValue(GetContact, "TBL_CONTACT.MOBILE_SUFFIX", out Fields.MOBILE_PHONE);
+                RetrieveFieldValue(GetContact, "TBL_CONTACT.MOBILE_SUFFIX", out Fields.MOBILE_SUFFIX);
                 RetrieveFieldValue(GetContact, "TBL_CONTACT.USER5", out Fields.USER5);
                 RetrieveFieldValue(GetContact, "TBL_CONTACT.USER3", out Fields.USER3);
                 RetrieveFieldValue(GetContact, "TBL_CONTACT.HOME_LINE1", out Fields.HOME_LINE1);
@@ -1389,7 +1389,7 @@ namespace ACT12Addin
                 AddFieldValue(NewContact, "TBL_CONTACT.DEPARTMENT", Fields.DEPARTMENT);
                 AddFieldValue(NewContact, "TBL_CONTACT.FAX_SUFFIX", Fields.FAX_SUFFIX);
                 AddFieldValue(NewContact, "TBL_CONTACT.CATEGORY", Fields.CATEGORY);
-                AddFieldValue(NewContact, "TBL_CONTACT.MOBILE_SUFFIX", Fields.MOBILE_PHONE);
+                AddFieldValue(NewContact, "TBL_CONTACT.MOBILE_SUFFIX", Fields.MOBILE_SUFFIX);
                 AddFieldValue(NewContact, "TBL_CONTACT.USER5", Fields.USER5);
                 AddFieldValue(NewContact, "TBL_CONTACT.USER3", Fields.USER3);
                 AddFieldValue(NewContact, "TBL_CONTACT.HOME_LINE1", Fields.HOME_LINE1);
@@ -1781,7 +1781,7 @@ namespace ACT12Addin
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.DEPARTMENT", m_ModifyFields["DEPARTMENT"], FieldType.String);
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.FAX_SUFFIX", m_ModifyFields["FAX_SUFFIX"], FieldType.String);
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.CATEGORY", m_ModifyFields["CATEGORY"], FieldType.String);
-                    UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.MOBILE_SUFFIX", m_ModifyFields["MOBILE_PHONE"], FieldType.String);
+                    UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.MOBILE_SUFFIX", m_ModifyFields["MOBILE_SUFFIX"], FieldType.String);
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.USER5", m_ModifyFields["USER5"], FieldType.String);
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.USER3", m_ModifyFields["USER3"], FieldType.String);
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.HOME_LINE1", m_ModifyFields["HOME_LINE1"], FieldType.String);
@@ -1839,12 +1839,12 @@ namespace ACT12Addin
         }
 
         /// <summary>
-        /// Finds the size attribute by type name. Returns 0 when the field has none, and
-        /// FilterStringSize then cuts any value to that length.
+        /// Finds the size attribute by type name. Returns UInt16.MaxValue when the field has none,
+        /// so FilterStringSize keeps the value whole.
         /// </summary>
         UInt16 GetSizeOfStringField(ref Act.Framework.Contacts.ContactFieldDescriptor field)
         {
-            UInt16 returnValue = 0;
+            UInt16 returnValue = UInt16.MaxValue;
             for (int i = 0; i < field.Attributes.Count; i++)
             {
                 if (field.Attributes[i].GetType().Name.Equals("StringSizeAttribute"))

@@ -88,6 +88,7 @@ namespace ACT12Addin.Tests
             Assert.True(card.IsAddingNewContact());
             Assert.True(card.AddStringFieldValue(Id(FieldID.COMPANYNAME), "Acme Ltd"));
             Assert.True(card.AddStringFieldValue(Id(FieldID.JOBTITLE), "Buyer"));
+            Assert.True(card.AddStringFieldValue(Id(FieldID.MOBILE_PHONE), "555-0100"));
             Assert.True(card.AddStringFieldValue(Id(FieldID.BUSINESS_ADDR), "1 Main St;Springfield;IL;62701;USA"));
             Assert.True(card.AddStringFieldValue(Id(FieldID.HOME_ADDR), "2 Side St;Flat 3;Shelbyville;IL;62565;USA"));
             Assert.True(card.AddStringFieldValue(Id(FieldID.CARD_FRONT), Picture("front", 60, 40)));
@@ -101,7 +102,7 @@ namespace ACT12Addin.Tests
 
             ACT9ContactFields fields = new ACT9ContactFields();
             Assert.True(card.GetContact(ref guid, ref fields));
-            Assert.Equal(new[] { "Jane Q Public", "Acme Ltd", "Buyer" }, new[] { fields.FULLNAME, fields.COMPANYNAME, fields.JOBTITLE });
+            Assert.Equal(new[] { "Jane Q Public", "Acme Ltd", "Buyer", "555-0100" }, new[] { fields.FULLNAME, fields.COMPANYNAME, fields.JOBTITLE, fields.MOBILE_PHONE });
             Assert.Equal(new[] { "1 Main St", "", "", "Springfield", "IL", "62701", "USA" },
                 new[] { fields.BUSINESS_LINE1, fields.BUSINESS_LINE2, fields.BUSINESS_LINE3, fields.BUSINESS_CITY, fields.BUSINESS_STATE, fields.BUSINESS_POSTALCODE, fields.BUSINESS_COUNTRYNAME });
             Assert.Equal(new[] { "2 Side StFlat 3", "Shelbyville" }, new[] { fields.HOME_LINE1, fields.HOME_CITY });
@@ -128,13 +129,13 @@ namespace ACT12Addin.Tests
         [Fact]
         public void AddContactStoresTheFieldsItLists()
         {
-            ACT9ContactFields fields = new ACT9ContactFields { FULLNAME = "John Roe", COMPANYNAME = "Roe & Co", JOBTITLE = "Owner", MOBILE_PHONE = "555-0100", BIRTHDATE = new DateTime(1975, 1, 2) };
+            ACT9ContactFields fields = new ACT9ContactFields { FULLNAME = "John Roe", COMPANYNAME = "Roe & Co", JOBTITLE = "Owner", MOBILE_PHONE = "555-0100", MOBILE_SUFFIX = "12", BIRTHDATE = new DateTime(1975, 1, 2) };
             Assert.True(card.AddContact(ref fields));
 
             Guid guid = List().Single(id => Get(id, FieldID.FULLNAME) == "John Roe");
             ACT9ContactFields read = new ACT9ContactFields();
             Assert.True(card.GetContact(ref guid, ref read));
-            Assert.Equal(new[] { "Roe & Co", "Owner", "555-0100", "", "Tester" }, new[] { read.COMPANYNAME, read.JOBTITLE, read.MOBILE_PHONE, read.HOME_CITY, read.CREATEUSERNAME });
+            Assert.Equal(new[] { "Roe & Co", "Owner", "555-0100", "12", "", "Tester" }, new[] { read.COMPANYNAME, read.JOBTITLE, read.MOBILE_PHONE, read.MOBILE_SUFFIX, read.HOME_CITY, read.CREATEUSERNAME });
             Assert.Equal(fields.BIRTHDATE, read.BIRTHDATE);
         }
 
@@ -181,6 +182,7 @@ namespace ACT12Addin.Tests
             DateTime birth = new DateTime(1970, 7, 8);
             Assert.True(card.ModifyStringFieldValue(ref guid, Id(FieldID.FULLNAME), "Jane Doe"));
             Assert.True(card.ModifyStringFieldValue(ref guid, Id(FieldID.JOBTITLE), "Manager"));
+            Assert.True(card.ModifyStringFieldValue(ref guid, Id(FieldID.MOBILE_PHONE), "555-0199"));
             Assert.True(card.ModifyStringFieldValue(ref guid, Id(FieldID.HOME_ADDR), "9 Elm St;Ogdenville;IL;62999;USA"));
             Assert.True(card.ModifyStringFieldValue(ref guid, Id(FieldID.CARD_BACK), Picture("back", 50, 30)));
             Assert.True(card.ModifyDateTimeFieldValue(ref guid, Id(FieldID.BIRTHDATE), birth));
@@ -190,8 +192,8 @@ namespace ACT12Addin.Tests
 
             ACT9ContactFields fields = new ACT9ContactFields();
             Assert.True(card.GetContact(ref guid, ref fields));
-            Assert.Equal(new[] { "Jane Doe", "Doe", "Manager", "9 Elm St", "Ogdenville", "Private" },
-                new[] { fields.FULLNAME, fields.LASTNAME, fields.JOBTITLE, fields.HOME_LINE1, fields.HOME_CITY, fields.ACCESS_LEVEL });
+            Assert.Equal(new[] { "Jane Doe", "Doe", "Manager", "555-0199", "", "9 Elm St", "Ogdenville", "Private" },
+                new[] { fields.FULLNAME, fields.LASTNAME, fields.JOBTITLE, fields.MOBILE_PHONE, fields.MOBILE_SUFFIX, fields.HOME_LINE1, fields.HOME_CITY, fields.ACCESS_LEVEL });
             Assert.Equal(birth, fields.BIRTHDATE);
             Assert.Equal(new Size(50, 30), PictureSize(guid, "Name Card-Back"));
         }
