@@ -1064,8 +1064,8 @@ namespace ACT12Addin
                 // The caller's number is cast straight to FieldID. The enum name then becomes the
                 // column name in the default branch, so FieldID names must match TBL_CONTACT
                 // column names.
-                FieldID agentFieldID = (FieldID)in_FieldID;
-                switch (agentFieldID)
+                FieldID fieldID = (FieldID)in_FieldID;
+                switch (fieldID)
                 {
                     case FieldID.FULLNAME:
                         out_FieldValue = m_ExistedContact.FullName;
@@ -1234,7 +1234,7 @@ namespace ACT12Addin
                         }
                         break;
                     default:
-                        string fieldName = string.Format("TBL_CONTACT.{0}", agentFieldID.ToString());
+                        string fieldName = string.Format("TBL_CONTACT.{0}", fieldID.ToString());
                         RetrieveFieldValue(m_ExistedContact, fieldName, out out_FieldValue);
                         break;
                 }
@@ -1468,8 +1468,8 @@ namespace ACT12Addin
                     return false;
                 }
 
-                FieldID agentFieldID = (FieldID)in_FieldID;
-                switch (agentFieldID)
+                FieldID fieldID = (FieldID)in_FieldID;
+                switch (fieldID)
                 {
                     case FieldID.FULLNAME:
                         m_NewContact.FullName = FilterStringSize("TBL_CONTACT.FULLNAME", ref in_FieldValue);
@@ -1562,7 +1562,7 @@ namespace ACT12Addin
                         m_Add_LogoPath = in_FieldValue;
                         break;
                     default:
-                        string fieldName = string.Format("TBL_CONTACT.{0}", agentFieldID.ToString());
+                        string fieldName = string.Format("TBL_CONTACT.{0}", fieldID.ToString());
                         AddFieldValue(m_NewContact, fieldName, FilterStringSize(fieldName, ref in_FieldValue));
                         break;
                 }
@@ -1894,8 +1894,8 @@ namespace ACT12Addin
                     return false;
                 }
 
-                FieldID agentFieldID = (FieldID)in_FieldID;
-                switch (agentFieldID)
+                FieldID fieldID = (FieldID)in_FieldID;
+                switch (fieldID)
                 {
                     case FieldID.FULLNAME:
                         m_ExistedContact.FullName = FilterStringSize("TBL_CONTACT.FULLNAME", ref in_FieldValue);
@@ -1985,7 +1985,7 @@ namespace ACT12Addin
                         m_Modify_LogoPath = in_FieldValue;
                         break;
                     default:
-                        string tmpFieldName = agentFieldID.ToString();
+                        string tmpFieldName = fieldID.ToString();
                         string fieldName = string.Format("TBL_CONTACT.{0}", tmpFieldName);
                         // The edit is queued under the enum name and applied only by
                         // UpdateModifiedContact, and only if UpdateFields lists that name.
