@@ -1183,13 +1183,13 @@ namespace ACT12Addin
                                 // The picture is saved as a JPEG in the temp folder, and the path
                                 // is returned instead of the image. Only the last path per picture
                                 // slot is remembered for deletion in CloseExistedContact.
-                                string out_BmpPath = GetUniqueFilename(SpecialDirectories.Temp, m_DisplayName_CardFront);
-                                image.Save(out_BmpPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                string jpegPath = GetUniqueFilename(SpecialDirectories.Temp, m_DisplayName_CardFront);
+                                image.Save(jpegPath, System.Drawing.Imaging.ImageFormat.Jpeg);
                                 // The image is disposed once saved, since only the file path
                                 // leaves this method.
                                 image.Dispose();
-                                out_FieldValue = out_BmpPath;
-                                m_Get_CardFrontPath = out_BmpPath;
+                                out_FieldValue = jpegPath;
+                                m_Get_CardFrontPath = jpegPath;
                             }
                             else
                             {
@@ -1203,11 +1203,11 @@ namespace ACT12Addin
                             GetImageFromPictureField(ref m_ExistedContact, ref m_DisplayName_CardBack, out image);
                             if (image != null)
                             {
-                                string out_BmpPath = GetUniqueFilename(SpecialDirectories.Temp, m_DisplayName_CardBack);
-                                image.Save(out_BmpPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                string jpegPath = GetUniqueFilename(SpecialDirectories.Temp, m_DisplayName_CardBack);
+                                image.Save(jpegPath, System.Drawing.Imaging.ImageFormat.Jpeg);
                                 image.Dispose();
-                                out_FieldValue = out_BmpPath;
-                                m_Get_CardBackPath = out_BmpPath;
+                                out_FieldValue = jpegPath;
+                                m_Get_CardBackPath = jpegPath;
                             }
                             else
                             {
@@ -1221,11 +1221,11 @@ namespace ACT12Addin
                             GetImageFromPictureField(ref m_ExistedContact, ref m_DisplayName_Logo, out image);
                             if (image != null)
                             {
-                                string out_BmpPath = GetUniqueFilename(SpecialDirectories.Temp, m_DisplayName_Logo);
-                                image.Save(out_BmpPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                string jpegPath = GetUniqueFilename(SpecialDirectories.Temp, m_DisplayName_Logo);
+                                image.Save(jpegPath, System.Drawing.Imaging.ImageFormat.Jpeg);
                                 image.Dispose();
-                                out_FieldValue = out_BmpPath;
-                                m_Get_LogoPath = out_BmpPath;
+                                out_FieldValue = jpegPath;
+                                m_Get_LogoPath = jpegPath;
                             }
                             else
                             {
