@@ -205,7 +205,6 @@ namespace ACT12Addin
             {
                 bool bResult;
                 int count = 0;
-                count = 0;
                 bResult = m_ActFramework.Database.CanILockImmediately();
                 while (bResult == false)
                 {
@@ -1811,7 +1810,7 @@ namespace ACT12Addin
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.BUSINESS_CITY", m_ModifyFields["BUSINESS_CITY"], FieldType.String);
                     UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.BUSINESS_LINE3", m_ModifyFields["BUSINESS_LINE3"], FieldType.String);
                     // ISPRIVATE is written only for records of type ContactType.Contact.
-                    if (m_ExistedContact.ContactType == global::Act.Framework.Contacts.ContactType.Contact)
+                    if (m_ExistedContact.ContactType == ContactType.Contact)
                     {
                         UpdateFieldValue(ref m_ExistedContact, "TBL_CONTACT.ISPRIVATE", m_ModifyFields["ISPRIVATE"], FieldType.Boolean);
                     }
